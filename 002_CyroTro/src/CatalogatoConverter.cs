@@ -1,0 +1,26 @@
+using System;
+using System.Globalization;
+using Xamarin.Forms;
+namespace CyroTro
+{
+    /// <summary>
+    /// Maps a catalogue index to its label, and any negative index to "-"; an index past the end
+    /// throws.
+    /// </summary>
+    public class CatalogatoConverter : IValueConverter
+    {
+		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			int index = (int)value;
+			if (index < 0)
+				return "-";
+			EvaluationViewModel evaluationViewModel = new EvaluationViewModel();
+			return evaluationViewModel.catalogato_options[index].text;
+		}
+
+		public Object ConvertBack(Object value, Type targetType, Object parameter, CultureInfo culture)
+		{
+			return null;
+		}
+	}
+}
