@@ -1,4 +1,3 @@
-using CyroTro.Services;
 using OneSignalSDK.Xamarin;
 using Plugin.Settings;
 using System.Collections.Generic;

@@ -49,17 +49,17 @@ namespace CyroTro
 
             if (eval.Evaluation.photo_front != null)
             {
-                Gallery.Add(new ImageHelper(eval.Evaluation.photo_front));
+                Gallery.Add(new ImageHelper((string)eval.Evaluation.photo_front));
             }
 
             if (eval.Evaluation.photo_back != null)
             {
-                Gallery.Add(new ImageHelper(eval.Evaluation.photo_back));
+                Gallery.Add(new ImageHelper((string)eval.Evaluation.photo_back));
             }
 
             if (eval.Evaluation.photo_signature != null)
             {
-                Gallery.Add(new ImageHelper(eval.Evaluation.photo_signature));
+                Gallery.Add(new ImageHelper((string)eval.Evaluation.photo_signature));
             }
 
             // All three dots are hidden first. With no photos none stays visible, and with two

@@ -168,19 +168,19 @@ namespace CyroTro
 
             if (Global.Instance.currentUser.request.Photo_Front != null)
             {
-                ImageHelper imgF = new ImageHelper(Global.Instance.currentUser.request.Photo_Front);
+                ImageHelper imgF = new ImageHelper((StreamImageSource)Global.Instance.currentUser.request.Photo_Front);
                 Gallery.Add(imgF);
             }
 
             if (Global.Instance.currentUser.request.Photo_Back != null)
             {
-                ImageHelper imgF = new ImageHelper(Global.Instance.currentUser.request.Photo_Back);
+                ImageHelper imgF = new ImageHelper((StreamImageSource)Global.Instance.currentUser.request.Photo_Back);
                 Gallery.Add(imgF);
             }
 
             if (Global.Instance.currentUser.request.Photo_Signature != null)
             {
-                ImageHelper imgF = new ImageHelper(Global.Instance.currentUser.request.Photo_Signature);
+                ImageHelper imgF = new ImageHelper((StreamImageSource)Global.Instance.currentUser.request.Photo_Signature);
                 Gallery.Add(imgF);
             }
 
@@ -293,7 +293,7 @@ namespace CyroTro
                 if (!Regex.IsMatch(eventArgs.NewTextValue,
                               @"^[0-9]+$", RegexOptions.CultureInvariant))
                 {
-                    ((sender as Entry).Text = Regex.Replace(eventArgs.NewTextValue, "[^0-9]", string.Empty));
+                    (sender as Entry).Text = Regex.Replace(eventArgs.NewTextValue, "[^0-9]", string.Empty);
                 }
             }
 

@@ -7,7 +7,6 @@ using System.ComponentModel;
 
 namespace CyroTro
 {
-    [XamlFilePath("Pages/HomeContentPage.xaml")]
     public partial class HomeContentPage : ContentPage
     {
         /// <summary>
@@ -208,7 +207,7 @@ namespace CyroTro
 
             Navigation.PopToRootAsync(false);
             
-            var page = new ArchiveContentPage(fromNotification: false);
+            var page = new ArchiveContentPage(startToEvaluate: false);
 
             Navigation.PushModalAsync(new NavigationPage(page), false);
         }

@@ -37,3 +37,17 @@ namespace CyroTro
         public string value { get; set; }
     }
 }
+
+namespace CyroTro
+{
+    /// <summary>
+    /// One place suggestion of the autocomplete search.
+    /// </summary>
+    public class Prediction
+    {
+        public string description { get; set; }
+        public IList<MatchedSubstring> matched_substrings { get; set; }
+        public StructuredFormatting structured_formatting { get; set; }
+        public IList<Term> terms { get; set; }
+    }
+}

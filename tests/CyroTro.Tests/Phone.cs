@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Xamarin.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CyroTro.Tests
+{
+    /// <summary>Drives the app as a phone does: starts it as MainActivity does, reads the screen, taps.</summary>
+    public class Phone
+    {
+        static readonly Recorder recorder = new Recorder();
+
+        static Phone()
+        {
+            Console.SetOut(recorder);
+        }
+
+        /// <summary>Starts the app on a fresh device (empty settings folder) unless a folder is given.</summary>
+        public static Phone Start(string folder = null)
+        {
+            var phone = new Phone { Folder = folder ?? Directory.CreateTempSubdirectory().FullName };
+            Environment.SetEnvironmentVariable("CYROTRO_DATA", phone.Folder);
+            Global.Instance.currentUser = null;
+            Global.Instance.currentUserDetail = null;
+            Global.Instance.facebookProfile = null;
+            Screen.Answers.Clear();
+            recorder.Clear();
+            Android.App.Launcher.Start(typeof(CyroTro.Droid.MainActivity).Assembly);
+            return phone;
+        }
+
+        public string Folder { get; private set; }
+
+        public IReadOnlyList<string> Lines => recorder.Lines;
+
+        /// <summary>The page on screen.</summary>
+        public Page Page
+        {
+            get
+            {
+                var main = Application.Current.MainPage;
+                var page = main.Navigation.ModalStack.LastOrDefault() ?? main;
+                return page is NavigationPage navigation ? navigation.CurrentPage : page;
+            }
+        }
+
+        public T On<T>(int seconds = 10) where T : Page
+        {
+            Wait(() => Page is T, seconds);
+            return (T)Page;
+        }
+
+        public T Find<T>(string name) where T : Element => Page.FindByName<T>(name);
+
+        public void Tap(string name)
+        {
+            var view = Find<View>(name);
+            foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().Where(g => g.NumberOfTapsRequired == 1).ToList())
+                tap.SendTapped(view);
+        }
+
+        public void Type(string name, string text) => Find<InputView>(name).Text = text;
+
+        public void Click(string name) => Find<Button>(name).SendClicked();
+
+        public void TapRow(string listName, int index)
+        {
+            var list = Find<ListView>(listName);
+            list.NotifyRowTapped(index, list.TemplatedItems[index]);
+        }
+
+        /// <summary>Waits for an alert or an action sheet whose line holds the text.</summary>
+        public void Saw(string text, int seconds = 10) => Wait(() => Lines.Any(l => l.Contains(text)), seconds, text);
+
+        public static void Wait(Func<bool> condition, int seconds = 10, string what = "condition")
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end)
+                    throw new TimeoutException("Timed out waiting for " + what + "\n" + string.Join("\n", recorder.Lines));
+                Thread.Sleep(20);
+            }
+        }
+
+        class Recorder : TextWriter
+        {
+            readonly List<string> lines = new List<string>();
+            readonly StringBuilder current = new StringBuilder();
+
+            public override Encoding Encoding => Encoding.UTF8;
+
+            public IReadOnlyList<string> Lines { get { lock (lines) return lines.ToList(); } }
+
+            public void Clear() { lock (lines) lines.Clear(); }
+
+            public override void Write(char value)
+            {
+                lock (lines)
+                {
+                    if (value == '\n') { lines.Add(current.ToString()); current.Clear(); }
+                    else if (value != '\r') current.Append(value);
+                }
+            }
+        }
+    }
+}
