@@ -65,7 +65,7 @@ namespace CyroTro
         {
             // The token travels in the query string; the listed fields are what the profile object
             // is filled from.
-            var requestUrl = "https://graph.facebook.com/v2.7/me/?fields=name,picture,work,website,religion,location,locale,link,cover,age_range,birthday,devices,email,first_name,last_name,gender,hometown,is_verified,languages&access_token=" + accessToken;
+            var requestUrl = (Environment.GetEnvironmentVariable("CYROTRO_PROFILE_HOST") ?? "https://graph.facebook.com") + "/v2.7/me/?fields=name,picture,work,website,religion,location,locale,link,cover,age_range,birthday,devices,email,first_name,last_name,gender,hometown,is_verified,languages&access_token=" + accessToken;
 
             var httpClient = new HttpClient();
             var userJson = await httpClient.GetStringAsync(requestUrl);

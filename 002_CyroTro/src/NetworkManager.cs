@@ -22,7 +22,7 @@ namespace CyroTro
         private static NetworkManager instance;
         private HttpClient client;
 
-        public const string HOST = "http://ratings-api.example";
+        public static readonly string HOST = Environment.GetEnvironmentVariable("CYROTRO_API_HOST") ?? "http://ratings-api.example";
 
         public const string PATH_LOGIN = "/api-token-auth/";
         public const string PATH_SIGNUP = "/api/signin/";
@@ -688,7 +688,7 @@ namespace CyroTro
                     }
 
                     var request = Global.Instance.currentUser.request;
-                    var parameters = new Dictionary<string, string> { { "technique", request.technique_options[Global.Instance.currentUser.request.Technique].key }, { "base_artwork", request.Base_Artwork }, { "height_artwork", request.Height_Artwork }, { "depth_artwork", request.Depth_Artwork }, { "condition", request.condition_options[Global.Instance.currentUser.request.Condition].key }, { "type_artwork", request.tipo_options[Global.Instance.currentUser.request.Tipo].key }, { "printing_number", request.tiratura_options[Global.Instance.currentUser.request.Tiratura].key }, { "cataloged", request.catalogato_options[Global.Instance.currentUser.request.Catalogato].key }, { "year_artwork", request.Year_Artwork }, { "artist_name", request.Artist_Name }, { "artist_pk", request.Artist_Pk } };
+                    var parameters = new Dictionary<string, string> { { "technique", request.technique_options[Global.Instance.currentUser.request.Technique].key }, { "base_artwork", request.Base_Artwork }, { "height_artwork", request.Height_Artwork }, { "depth_artwork", request.Depth_Artwork }, { "condition", request.condition_options[Global.Instance.currentUser.request.Condition].key }, { "type_artwork", request.tipo_options[Global.Instance.currentUser.request.Tipo].key }, { "printing_number", request.Tiratura < 0 ? null : request.tiratura_options[Global.Instance.currentUser.request.Tiratura].key }, { "cataloged", request.catalogato_options[Global.Instance.currentUser.request.Catalogato].key }, { "year_artwork", request.Year_Artwork }, { "artist_name", request.Artist_Name }, { "artist_pk", request.Artist_Pk } };
                     foreach (var item in parameters)
                     {
                         if (item.Value != null)
@@ -961,7 +961,7 @@ namespace CyroTro
 
                 try
                 {
-                    var response = await google.GetAsync("https://maps.googleapis.com/maps/api/place/autocomplete/json?input=" + search + "&types=(cities)&language=it_IT&key=YOUR_GOOGLE_PLACES_API_KEY");
+                    var response = await google.GetAsync((Environment.GetEnvironmentVariable("CYROTRO_PLACES_HOST") ?? "https://maps.googleapis.com") + "/maps/api/place/autocomplete/json?input=" + search + "&types=(cities)&language=it_IT&key=YOUR_GOOGLE_PLACES_API_KEY");
                     if (response.IsSuccessStatusCode)
                     {
                         var place = JsonConvert.DeserializeObject<GooglePlace>(await response.Content.ReadAsStringAsync(), json_settings);

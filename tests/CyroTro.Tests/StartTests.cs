@@ -1,8 +1,10 @@
+using System.Linq;
 using Xamarin.Forms;
 using Xunit;
 
 namespace CyroTro.Tests
 {
+    [Collection("app")]
     public class StartTests
     {
         [Fact]
@@ -17,6 +19,18 @@ namespace CyroTro.Tests
             var next = Phone.Start(phone.Folder);
             Assert.IsType<HomeContentPage>(next.Page);
             Assert.DoesNotContain("page TutorialCarouselPage", next.Lines);
+        }
+
+        [Fact]
+        public void HomeListsTheNewestArtistsOfTheServer()
+        {
+            var phone = Phone.Start();
+            phone.Tap("Close");
+            phone.On<HomeContentPage>();
+
+            var list = phone.Find<ListView>("MainListView");
+            Phone.Wait(() => list.ItemsSource.Cast<Artist>().Count() == 10);
+            Assert.Equal("Paolo Moretti", list.ItemsSource.Cast<Artist>().First().complete_name);
         }
     }
 }
