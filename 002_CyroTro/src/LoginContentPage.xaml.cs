@@ -39,6 +39,17 @@ namespace CyroTro
                 NumberOfTapsRequired = 1
             });
 
+            // The social login page sets Global.facebookProfile, which OnAppearing then hands on to
+            // sign-up.
+            FacebookButton.GestureRecognizers.Add(new TapGestureRecognizer
+            {
+                Command = new Command(() =>
+                {
+                    Navigation.PushAsync(new FacebookProfilePage());
+                }),
+                NumberOfTapsRequired = 1
+            });
+
             LeftBarButton.GestureRecognizers.Add(new TapGestureRecognizer
             {
                 Command = new Command(() =>

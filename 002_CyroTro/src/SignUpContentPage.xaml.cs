@@ -46,9 +46,9 @@ namespace CyroTro
 
         private void CheckRequiredFields(object sender, EventArgs e)
         {
-            // City.Text never ends up empty after OnAppearing, because the placeholder text is
-            // shown when no city is chosen, so this check is met even without a selection.
-            if (!String.IsNullOrEmpty(Name.Text) && !String.IsNullOrEmpty(Surname.Text) && !String.IsNullOrEmpty(Tel.Text) && !String.IsNullOrEmpty(Email.Text) && !String.IsNullOrEmpty(Password.Text) && !String.IsNullOrEmpty(City.Text) && privacy)
+            // The chosen city is read from citta, because City.Text holds the placeholder text when
+            // no city is chosen.
+            if (!String.IsNullOrEmpty(Name.Text) && !String.IsNullOrEmpty(Surname.Text) && !String.IsNullOrEmpty(Tel.Text) && !String.IsNullOrEmpty(Email.Text) && !String.IsNullOrEmpty(Password.Text) && !String.IsNullOrEmpty(citta) && privacy)
             {
                 grRegistrami.NumberOfTapsRequired = 1;
                 RegistramiButton.BackgroundColor = Color.FromHex("#D9534F");

@@ -118,7 +118,7 @@ public class Backend
     {
         email = u.Email, first_name = u.FirstName, last_name = u.LastName, city = u.City, address = u.Address, phone = u.Phone,
         avatar = u.Avatar, artist_avatar = u.Avatar, curriculum_vitae = u.Curriculum, website = u.Website, facebook_page = u.Facebook,
-        instagram_page = u.Instagram, is_artist = u.IsArtist, receive_push = u.ReceivePush, cyrotro = u.IsArtist ? u.Cyrotro : null
+        instagram_page = u.Instagram, facebook_id = u.FacebookId, is_artist = u.IsArtist, receive_push = u.ReceivePush, cyrotro = u.IsArtist ? u.Cyrotro : null
     };
 
     static object Session(User u) => new { object_id = u.ObjectId, user_id = u.Id.ToString(), token = u.Token, is_artist = u.IsArtist };

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Text;
 using System.Threading;
 using Xamarin.Forms;
@@ -33,6 +34,42 @@ namespace CyroTro.Tests
             recorder.Clear();
             Android.App.Launcher.Start(typeof(CyroTro.Droid.MainActivity).Assembly);
             return phone;
+        }
+
+        /// <summary>Starts the app on a fresh device and closes the tutorial.</summary>
+        public static Phone StartHome()
+        {
+            var phone = Start();
+            phone.Tap("Close");
+            phone.On<HomeContentPage>();
+            return phone;
+        }
+
+        /// <summary>Signs in from Home through the login page and waits for Home to show the user.</summary>
+        public void SignIn(string email, string password)
+        {
+            Tap("SectionLogin");
+            On<LoginContentPage>();
+            Type("Email", email);
+            Type("Password", password);
+            Tap("Accedi");
+            On<HomeContentPage>();
+            Wait(() => Find<View>("SectionLogged").IsVisible, what: "signed in");
+        }
+
+        /// <summary>Creates an account on the server, as a sign-up does, and returns its e-mail (password "secret1").</summary>
+        public static string NewAccount(bool artist = false)
+        {
+            var email = $"user{Guid.NewGuid():N}@example.com";
+            var form = new MultipartFormDataContent();
+            foreach (var field in new Dictionary<string, string>
+            {
+                ["user.first_name"] = "Anna", ["user.last_name"] = "Riva", ["user.email"] = email, ["user.password"] = "secret1",
+                ["city"] = "Roma", ["phone"] = "3330000000", ["accept_privacy"] = "True", ["is_artist"] = artist.ToString()
+            })
+                form.Add(new StringContent(field.Value), field.Key);
+            new HttpClient().PostAsync(NetworkManager.HOST + "/api/signin/", form).Result.EnsureSuccessStatusCode();
+            return email;
         }
 
         public string Folder { get; private set; }
