@@ -102,6 +102,17 @@ namespace CyroTro.Tests
                 tap.SendTapped(view);
         }
 
+        /// <summary>Taps the view with a tap recognizer that shows the text, itself or in a label inside it.</summary>
+        public void TapText(string text)
+        {
+            var view = All(Page).OfType<View>().Last(v => v.GestureRecognizers.Count > 0 && All(v).OfType<Label>().Any(l => l.Text == text));
+            foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
+                tap.SendTapped(view);
+        }
+
+        public static IEnumerable<Element> All(Element element) =>
+            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(All));
+
         public void Type(string name, string text) => Find<InputView>(name).Text = text;
 
         public void Click(string name) => Find<Button>(name).SendClicked();
