@@ -53,9 +53,8 @@ namespace CyroTro
         {
             if(Global.Instance.currentUser != null)
             {
-                // The hard cast throws if the top page is not a HomeContentPage, and LastOrDefault
-                // gives null on an empty stack.
-                var currentPage = (HomeContentPage)Xamarin.Forms.Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault();
+                // Home is the root of the main navigation stack, whatever page is pushed above it.
+                var currentPage = (HomeContentPage)Xamarin.Forms.Application.Current.MainPage.Navigation.NavigationStack.FirstOrDefault();
               
                 // The modal is popped first so that PopToRootAsync works on the page underneath
                 // it.
