@@ -178,6 +178,10 @@ public class Backend
 
     void Map(WebApplication app)
     {
+        // One request at a time: the state is plain in-memory lists.
+        var gate = new System.Threading.SemaphoreSlim(1);
+        app.Use(async (context, next) => { await gate.WaitAsync(); try { await next(); } finally { gate.Release(); } });
+
         app.MapPost("/api-token-auth/", async (HttpRequest request) =>
         {
             var body = await request.ReadFromJsonAsync<Dictionary<string, string>>();
