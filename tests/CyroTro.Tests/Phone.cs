@@ -95,9 +95,10 @@ namespace CyroTro.Tests
 
         public T Find<T>(string name) where T : Element => Page.FindByName<T>(name);
 
-        public void Tap(string name)
+        public void Tap(string name) => Tap(Find<View>(name));
+
+        static void Tap(View view)
         {
-            var view = Find<View>(name);
             foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().Where(g => g.NumberOfTapsRequired == 1).ToList())
                 tap.SendTapped(view);
         }
@@ -105,9 +106,7 @@ namespace CyroTro.Tests
         /// <summary>Taps the view with a tap recognizer that shows the text, itself or in a label inside it.</summary>
         public void TapText(string text)
         {
-            var view = All(Page).OfType<View>().Last(v => v.GestureRecognizers.Count > 0 && All(v).OfType<Label>().Any(l => l.Text == text));
-            foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
-                tap.SendTapped(view);
+            Tap(All(Page).OfType<View>().Last(v => v.GestureRecognizers.Count > 0 && All(v).OfType<Label>().Any(l => l.Text == text)));
         }
 
         public static IEnumerable<Element> All(Element element) =>
