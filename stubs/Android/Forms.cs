@@ -96,7 +96,16 @@ namespace Xamarin.Forms
             }
             current = application;
             shown = null;
-            application.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) Refresh(); };
+            application.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName != nameof(Application.MainPage))
+                    return;
+                // As on Android, a new main page comes with a new platform: the modal pages shown over the old
+                // main page are gone.
+                while (application.NavigationProxy.ModalStack.Count > 0)
+                    application.NavigationProxy.PopModalAsync(false);
+                Refresh();
+            };
             application.ModalPushed += (s, e) => Refresh();
             application.ModalPopped += (s, e) => Refresh();
             MessagingCenter.Subscribe<Page, AlertArguments>(application, Page.AlertSignalName, (page, args) =>

@@ -19,6 +19,11 @@ namespace CyroTro.Tests
             var next = Phone.Start(phone.Folder);
             Assert.IsType<HomeContentPage>(next.Page);
             Assert.DoesNotContain("page TutorialCarouselPage", next.Lines);
+
+            next.Tap("RightBarButton");
+            next.On<TutorialCarouselPage>();
+            next.Tap("Close");
+            next.On<HomeContentPage>();
         }
 
         [Fact]
