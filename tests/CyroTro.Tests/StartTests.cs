@@ -29,9 +29,7 @@ namespace CyroTro.Tests
         [Fact]
         public void HomeListsTheNewestArtistsOfTheServer()
         {
-            var phone = Phone.Start();
-            phone.Tap("Close");
-            phone.On<HomeContentPage>();
+            var phone = Phone.StartHome();
 
             var list = phone.Find<ListView>("MainListView");
             Phone.Wait(() => list.ItemsSource.Cast<Artist>().Count() == 10);
