@@ -33,9 +33,11 @@ namespace CyroTro.Tests
             client.PostAsync(NetworkManager.HOST + "/api/users/requests/send/", form).Result.EnsureSuccessStatusCode();
         }
 
-        static List<Evaluation> Rows(Phone phone) => phone.Find<ListView>("MainListView").ItemsSource.Cast<Evaluation>().ToList();
-
-        static void Loaded(Phone phone) => Phone.Wait(() => !phone.Find<View>("ActivityIndicator").IsVisible, what: "loaded");
+        static List<Evaluation> Rows(Phone phone)
+        {
+            phone.Loaded();
+            return phone.Find<ListView>("MainListView").ItemsSource.Cast<Evaluation>().ToList();
+        }
 
         [Fact]
         public void ArchiveListsQueuedAndRatedRequestsAndPagesOnTheLastRow()
@@ -48,7 +50,7 @@ namespace CyroTro.Tests
 
             phone.Tap("Archivio");
             phone.On<ArchiveContentPage>();
-            Loaded(phone);
+            phone.Loaded();
             Assert.True(phone.Find<View>("UnderlineInCorso").IsVisible);
             Assert.Equal(10, Rows(phone).Count);
             Assert.Equal("Opera 11", Rows(phone)[0].artist_name_show);
@@ -58,9 +60,9 @@ namespace CyroTro.Tests
             var list = phone.Find<ListView>("MainListView");
             list.SendCellAppearing(list.TemplatedItems[9]);
             Phone.Wait(() => Rows(phone).Count == 11);
-            Loaded(phone);
+            phone.Loaded();
             list.SendCellAppearing(list.TemplatedItems[10]);
-            Loaded(phone);
+            phone.Loaded();
             Assert.Equal(11, Rows(phone).Count);
             Assert.Equal("Opera 1", Rows(phone)[10].artist_name_show);
 
@@ -88,7 +90,7 @@ namespace CyroTro.Tests
 
             var page = phone.On<ArchiveDetailContentPage>();
             Phone.Wait(() => ((EvaluationDetailViewModel)page.BindingContext).Evaluation != null);
-            Loaded(phone);
+            phone.Loaded();
             var labels = Phone.All(page).OfType<Label>().Select(l => l.Text).ToList();
             foreach (var line in new[] { "Elena Marini", "Dimensioni: 30x40cm", "Tecnica: fatto ad acquerello", "Condizioni: da ritoccare",
                 "Tipo: l’opera ha una tiratura", "Opera catalogata", "Provenienza: privato", "Certificazione: autentica dell'artista",
@@ -110,6 +112,7 @@ namespace CyroTro.Tests
             phone.SignIn(Phone.NewAccount(), "secret1");
             phone.Tap("LeftBarButton");
             phone.On<SettingsContentPage>();
+            phone.Loaded();
             OneSignal.Default.NotifyOpened(new NotificationOpenedResult());
             phone.On<ArchiveContentPage>();
             Assert.True(phone.Find<View>("UnderlineValutate").IsVisible);

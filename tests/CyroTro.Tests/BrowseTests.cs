@@ -9,7 +9,11 @@ namespace CyroTro.Tests
     [Collection("app")]
     public class BrowseTests
     {
-        static Artist[] Rows(Phone phone) => phone.Find<ListView>("MainListView").ItemsSource?.Cast<Artist>().ToArray() ?? new Artist[0];
+        static Artist[] Rows(Phone phone)
+        {
+            phone.Loaded();
+            return phone.Find<ListView>("MainListView").ItemsSource?.Cast<Artist>().ToArray() ?? new Artist[0];
+        }
 
         [Fact]
         public void HomeSwitchesBetweenNewestAndTopRatedLists()

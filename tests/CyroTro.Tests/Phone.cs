@@ -95,7 +95,14 @@ namespace CyroTro.Tests
 
         public T Find<T>(string name) where T : Element => Page.FindByName<T>(name);
 
-        public void Tap(string name) => Tap(Find<View>(name));
+        /// <summary>Waits until the page on screen shows no Overlay: while a page loads, its overlay takes the taps.</summary>
+        public void Loaded() => Wait(() => Find<View>("Overlay")?.IsVisible != true, what: "page loaded");
+
+        public void Tap(string name)
+        {
+            Loaded();
+            Tap(Find<View>(name));
+        }
 
         static void Tap(View view)
         {
@@ -106,6 +113,7 @@ namespace CyroTro.Tests
         /// <summary>Taps the view with a tap recognizer that shows the text, itself or in a label inside it.</summary>
         public void TapText(string text)
         {
+            Loaded();
             Tap(All(Page).OfType<View>().Last(v => v.GestureRecognizers.Count > 0 && All(v).OfType<Label>().Any(l => l.Text == text)));
         }
 
@@ -114,10 +122,15 @@ namespace CyroTro.Tests
 
         public void Type(string name, string text) => Find<InputView>(name).Text = text;
 
-        public void Click(string name) => Find<Button>(name).SendClicked();
+        public void Click(string name)
+        {
+            Loaded();
+            Find<Button>(name).SendClicked();
+        }
 
         public void TapRow(string listName, int index)
         {
+            Loaded();
             var list = Find<ListView>(listName);
             list.NotifyRowTapped(index, list.TemplatedItems[index]);
         }
