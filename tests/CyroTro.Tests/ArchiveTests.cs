@@ -62,7 +62,6 @@ namespace CyroTro.Tests
             Phone.Wait(() => Rows(phone).Count == 11);
             phone.Loaded();
             list.SendCellAppearing(list.TemplatedItems[10]);
-            phone.Loaded();
             Assert.Equal(11, Rows(phone).Count);
             Assert.Equal("Opera 1", Rows(phone)[10].artist_name_show);
 
