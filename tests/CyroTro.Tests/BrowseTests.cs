@@ -46,6 +46,7 @@ namespace CyroTro.Tests
             phone.TapRow("MainListView", 1);
             var page = phone.On<ArtistContentPage>();
             Phone.Wait(() => ((ArtistViewModel)page.BindingContext).Artist != null);
+            phone.Loaded();
             Assert.Equal("11", page.pk);
             Assert.Equal("Nadia Villa lavora a Genova dal 2015.Pittura e scultura à la sua ricerca.", phone.Find<Label>("ArtistDescription").Text);
             var labels = Phone.All(page).OfType<Label>().Where(l => l.IsVisible).Select(l => l.Text).ToList();
@@ -68,6 +69,7 @@ namespace CyroTro.Tests
             phone.TapRow("MainListView", 0);
             page = phone.On<ArtistContentPage>();
             Phone.Wait(() => ((ArtistViewModel)page.BindingContext).Artist?.pk == "12");
+            phone.Loaded();
             var contacts = Phone.All(page).OfType<View>().Where(v => v.GestureRecognizers.Count > 0 && v.IsVisible && v != phone.Find<View>("LeftBarButton"));
             Assert.Equal("Via Pignolo 25", Phone.All(contacts.Single()).OfType<Label>().First().Text);
         }
