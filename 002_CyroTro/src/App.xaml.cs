@@ -49,7 +49,7 @@ namespace CyroTro
         }
 
 
-        void Default_NotificationOpened(OneSignalSDK.Xamarin.Core.NotificationOpenedResult result)
+        async void Default_NotificationOpened(OneSignalSDK.Xamarin.Core.NotificationOpenedResult result)
         {
             if(Global.Instance.currentUser != null)
             {
@@ -60,7 +60,7 @@ namespace CyroTro
                 // it.
                 if (currentPage.Navigation.ModalStack.Count > 0)
                 {
-                    currentPage.Navigation.PopModalAsync(false);
+                    await currentPage.Navigation.PopModalAsync(false);
                 }
                 currentPage.Navigation.PopToRootAsync(false);
                 currentPage.CheckNotification();

@@ -318,7 +318,7 @@ namespace CyroTro
             }
             catch (Exception)
             {
-
+                await DisplayAlert("Attenzione", "Errore", "OK");
             }
         }
     }

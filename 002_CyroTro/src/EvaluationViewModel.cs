@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 namespace CyroTro
 {
     /// <summary>
@@ -415,17 +416,17 @@ namespace CyroTro
                 double basex;
                 int b = 0;
                 // Text that does not parse as a number counts as 0 rather than throwing.
-                if (Double.TryParse(base_artwork, out basex))
+                if (Double.TryParse(base_artwork, NumberStyles.Float, CultureInfo.InvariantCulture, out basex))
                 {
                     b = (int)basex;
                 }
 				int h = 0;
-				if (Double.TryParse(height_artwork, out basex))
+				if (Double.TryParse(height_artwork, NumberStyles.Float, CultureInfo.InvariantCulture, out basex))
 				{
 					h = (int)basex;
 				}
 				int d = 0;
-				if (Double.TryParse(depth_artwork, out basex))
+				if (Double.TryParse(depth_artwork, NumberStyles.Float, CultureInfo.InvariantCulture, out basex))
 				{
 					d = (int)basex;
 				}

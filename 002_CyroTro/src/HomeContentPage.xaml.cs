@@ -198,14 +198,14 @@ namespace CyroTro
         /// Clears any open modal and pushed pages without animation, then shows the archive as the
         /// only modal above the home page.
         /// </summary>
-        public void CheckNotification()
+        public async void CheckNotification()
         {
             if (Navigation.ModalStack.Count > 0)
             {
-                Navigation.PopModalAsync(false);
+                await Navigation.PopModalAsync(false);
             }
 
-            Navigation.PopToRootAsync(false);
+            await Navigation.PopToRootAsync(false);
             
             var page = new ArchiveContentPage(startToEvaluate: false);
 
@@ -268,8 +268,10 @@ namespace CyroTro
 
             var list = await NetworkManager.Instance.ArtistLast();
 
-            // A null result keeps the current list on screen rather than emptying it; results
-            // arriving out of order from quick filter taps can overwrite each other.
+            // A result for a filter no longer chosen is dropped; the chosen filter's load hides the
+            // overlay. A null result keeps the current list on screen rather than emptying it.
+            if (!isNew)
+                return;
             if (list != null)
             {
                 itemSource.Clear();
@@ -293,6 +295,8 @@ namespace CyroTro
 
             var list = await NetworkManager.Instance.ArtistListTopRated();
 
+            if (!isTop)
+                return;
             if (list != null) {
                 itemSource.Clear();
 

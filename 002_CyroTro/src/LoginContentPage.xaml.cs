@@ -159,8 +159,8 @@ namespace CyroTro
         void SaveCredentials(string object_id)
         {
             Dictionary<string, string> credentials = new Dictionary<string, string>();
-            // Both values are trimmed, so stored credentials can differ from what was sent at
-            // login when the fields had padding.
+            // Both values are trimmed, as NetworkManager.Login trims what it sends, so the stored
+            // credentials are the ones that signed in.
             credentials["username"] = Email.Text.Trim();
             credentials["password"] = Password.Text.Trim();
             SecuredDataProvider.Set(credentials);

@@ -126,6 +126,7 @@ namespace CyroTro
                 {
                     var theStream = new StreamContent(file.GetStream());
                     var byteContent = new ByteArrayContent(await theStream.ReadAsByteArrayAsync());
+                    theStream.Dispose();
                     byteContent.Headers.ContentType = MediaTypeHeaderValue.Parse(@"multipart/form-data");
                     form.Add(byteContent, "avatar", file.Path);
                 }
@@ -201,6 +202,7 @@ namespace CyroTro
                     {
                         var theStream = new StreamContent(file.GetStream());
                         var byteContent = new ByteArrayContent(await theStream.ReadAsByteArrayAsync());
+                        theStream.Dispose();
                         byteContent.Headers.ContentType = MediaTypeHeaderValue.Parse(@"multipart/form-data");
                         form.Add(byteContent, "avatar", file.Path);
                     }
@@ -445,11 +447,11 @@ namespace CyroTro
             {
                 if (Global.Instance.currentUser.token != null)
                 {
-                    var content = new StringContent("stringa=" + stringa, Encoding.UTF8, "application/x-www-form-urlencoded");
+                    var content = new StringContent("stringa=" + Uri.EscapeDataString(stringa), Encoding.UTF8, "application/x-www-form-urlencoded");
 
                     try
                     {
-                        client.CancelPendingRequests();
+                        searchTokenSource?.Cancel();
                         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Token", Global.Instance.currentUser.token);
                         searchTokenSource = new CancellationTokenSource();
                         var response = await client.PostAsync(PATH_ARTIST_SEARCH, content, searchTokenSource.Token);

@@ -63,8 +63,8 @@ namespace CyroTro
                 ArtistSearch();
             });
 
-            // Every keystroke starts a new search; responses can come back out of order, and the
-            // last one to arrive fills the list.
+            // Every keystroke starts a new search; a response for text that has changed since is
+            // dropped, so the list always shows the current text's artists.
             Cerca.TextChanged += (sender, e) =>
             {
                 ArtistSearch();
@@ -187,15 +187,18 @@ namespace CyroTro
             MainListView.IsVisible = false;
             SearchActivityIndicator.IsVisible = true;
 
-            List<Artist> lstArtists = await NetworkManager.Instance.ArtistSearch(Cerca.Text);
-            // On a null result the spinner stays visible and the list stays hidden.
+            string text = Cerca.Text;
+            List<Artist> lstArtists = await NetworkManager.Instance.ArtistSearch(text);
+            if (text != Cerca.Text)
+                return;
+            // On a null result the spinner stops and the list stays hidden.
             if (lstArtists != null)
             {
                 artists = new ObservableCollection<Artist>(lstArtists);
                 MainListView.ItemsSource = artists;
                 MainListView.IsVisible = true;
-                SearchActivityIndicator.IsVisible = false;
             }
+            SearchActivityIndicator.IsVisible = false;
         }
 
         private async void ArtistGeo()
@@ -220,7 +223,10 @@ namespace CyroTro
             }
             catch (Exception er)
             {
-                // Any location failure ends the method here, so the overlay is left visible.
+                // Any location failure ends the method here, with the overlay hidden.
+                ActivityIndicator.IsVisible = false;
+                ActivityIndicator.IsRunning = false;
+                Overlay.IsVisible = false;
                 await DisplayAlert("Attenzione", "Non supportato", "OK");
                 return;
             }
@@ -229,6 +235,9 @@ namespace CyroTro
             if (al != null)
             {
                 artists_map = al.results;
+                // Pins and keys from an earlier opening of the map are dropped first.
+                MyMap.Pins.Clear();
+                StringLocations.Clear();
                 foreach (Artist t in artists_map)
                 {
                     var pos = new Position(t.lat, t.lng);
@@ -259,8 +268,6 @@ namespace CyroTro
                     };
                     pin.Clicked += Pin_Clicked;
                     MyMap.Pins.Add(pin);
-					// The list is never cleared, so keys from earlier map openings still count as
-					// taken.
 					StringLocations.Add(STRposition);
                 }
             }

@@ -113,10 +113,10 @@ namespace CyroTro
             // falls back to whatever the server still holds rather than the user's tap.
             bool recover = await NetworkManager.Instance.PushNotification(toset);
             Global.Instance.currentUserDetail = await NetworkManager.Instance.UserDetail(Global.Instance.currentUser.object_id);
-            // This assignment happens while Push_Toggled is still attached, so when the server
-            // value differs from the switch it raises Toggled again and starts another
-            // PushNotification call.
+            // Detached as in LoadData, so showing the server value sends no request of its own.
+            Push.Toggled -= Push_Toggled;
             Push.IsToggled = Global.Instance.currentUserDetail.receive_push;
+            Push.Toggled += Push_Toggled;
             if (recover)
             {
                 if (Push.IsToggled)

@@ -204,6 +204,7 @@ namespace CyroTro
             }
             catch (Exception)
             {
+                await DisplayAlert("Attenzione", "Errore", "OK");
             }
             CheckRequiredFields(null, null);
         }

@@ -96,6 +96,12 @@ namespace CyroTro.Tests
 
             phone.Type("Cerca", "ferri");
             Phone.Wait(() => Rows(phone).Length == 1);
+
+            // A search cancels the searches before it, not the page's other requests.
+            var detail = NetworkManager.Instance.ArtistDetail("3");
+            phone.Type("Cerca", "Ferri");
+            Assert.Equal("Chiara Ferri", detail.Result?.complete_name);
+            Phone.Wait(() => Rows(phone).Length == 1);
             phone.TapRow("MainListView", 0);
             var page = phone.On<ArtistContentPage>();
             Assert.Equal("3", page.pk);
@@ -127,6 +133,12 @@ namespace CyroTro.Tests
                 phone.Tap("RightBarButton");
                 Assert.True(phone.Find<View>("List").IsVisible);
                 Assert.Equal("\uF041", phone.Find<Label>("RightBarLabel").Text);
+
+                // Opened again, the map shows each artist once, at its own position.
+                phone.Tap("RightBarButton");
+                phone.Loaded();
+                Assert.Equal(new[] { "Alessandra Conti", "Bruno Galli", "Paolo Moretti" }, map.Pins.Select(p => p.Label));
+                Assert.Equal(45.4642, map.Pins[0].Position.Latitude);
             }
             finally
             {
@@ -143,6 +155,7 @@ namespace CyroTro.Tests
             phone.On<SearchContentPage>();
             phone.Tap("RightBarButton");
             phone.Saw("Non supportato");
+            Assert.False(phone.Find<View>("Overlay").IsVisible);
         }
     }
 }
