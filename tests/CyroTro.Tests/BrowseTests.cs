@@ -15,6 +15,16 @@ namespace CyroTro.Tests
             return phone.Find<ListView>("MainListView").ItemsSource?.Cast<Artist>().ToArray() ?? new Artist[0];
         }
 
+        /// <summary>Starts the app, signs in and opens the search page from Home.</summary>
+        static Phone OpenSearch()
+        {
+            var phone = Phone.StartHome();
+            phone.SignIn("giulia.bianchi@example.com", "password1");
+            phone.Tap("ButtonFilterCerca");
+            phone.On<SearchContentPage>();
+            return phone;
+        }
+
         [Fact]
         public void HomeSwitchesBetweenNewestAndTopRatedLists()
         {
@@ -77,10 +87,7 @@ namespace CyroTro.Tests
         [Fact]
         public void SearchListsMatchingArtistsAndOpensOne()
         {
-            var phone = Phone.StartHome();
-            phone.SignIn("giulia.bianchi@example.com", "password1");
-            phone.Tap("ButtonFilterCerca");
-            phone.On<SearchContentPage>();
+            var phone = OpenSearch();
             Assert.False(phone.Find<View>("ContinuaButton").IsVisible);
 
             phone.Type("Cerca", "zzz");
@@ -113,10 +120,7 @@ namespace CyroTro.Tests
             Environment.SetEnvironmentVariable("CYROTRO_POSITION", "45.4642,9.19");
             try
             {
-                var phone = Phone.StartHome();
-                phone.SignIn("giulia.bianchi@example.com", "password1");
-                phone.Tap("ButtonFilterCerca");
-                phone.On<SearchContentPage>();
+                var phone = OpenSearch();
                 phone.Tap("RightBarButton");
                 var map = phone.Find<Map>("MyMap");
                 Phone.Wait(() => map.Pins.Count == 3);
@@ -149,10 +153,7 @@ namespace CyroTro.Tests
         [Fact]
         public void MapWithoutAPositionSaysNotSupported()
         {
-            var phone = Phone.StartHome();
-            phone.SignIn("giulia.bianchi@example.com", "password1");
-            phone.Tap("ButtonFilterCerca");
-            phone.On<SearchContentPage>();
+            var phone = OpenSearch();
             phone.Tap("RightBarButton");
             phone.Saw("Non supportato");
             Assert.False(phone.Find<View>("Overlay").IsVisible);
