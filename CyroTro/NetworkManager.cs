@@ -91,7 +91,6 @@ namespace CyroTro
                 try
                 {
                     var response = await client.PostAsync(PATH_LOGIN, content);
-                    var txt = await response.Content.ReadAsStringAsync();
 
                     if (response.IsSuccessStatusCode)
                     {
@@ -158,7 +157,7 @@ namespace CyroTro
                     {
                         var txt = "";
 
-                        var jsonReader = new JsonTextReader(new StringReader(await response.Content.ReadAsStringAsync()));
+                        using (var jsonReader = new JsonTextReader(new StringReader(await response.Content.ReadAsStringAsync())))
                         {
                             while (jsonReader.Read())
                             {
@@ -236,7 +235,7 @@ namespace CyroTro
                         {
                             var txt = "";
 
-                            var jsonReader = new JsonTextReader(new StringReader(await response.Content.ReadAsStringAsync()));
+                            using (var jsonReader = new JsonTextReader(new StringReader(await response.Content.ReadAsStringAsync())))
                             {
                                 while (jsonReader.Read())
                                 {
@@ -355,8 +354,8 @@ namespace CyroTro
 
                         if (response.IsSuccessStatusCode)
                         {
-                            var user = JsonConvert.DeserializeObject<ArtistList>(await response.Content.ReadAsStringAsync(), json_settings);
-                            return user;
+                            var result = JsonConvert.DeserializeObject<ArtistList>(await response.Content.ReadAsStringAsync(), json_settings);
+                            return result;
                         }
 
                         return null;
@@ -667,7 +666,7 @@ namespace CyroTro
 
                     if (Global.Instance.currentUser.request.Photo_Front != null)
                     {
-                        var theStream = new StreamContent(await ((StreamImageSource)Global.Instance.currentUser.request.Photo_Front).Stream.Invoke(new System.Threading.CancellationToken()));
+                        var theStream = new StreamContent(await ((StreamImageSource)Global.Instance.currentUser.request.Photo_Front).Stream(new System.Threading.CancellationToken()));
                         var byteContent = new ByteArrayContent(await theStream.ReadAsByteArrayAsync());
                         byteContent.Headers.ContentType = MediaTypeHeaderValue.Parse(@"multipart/form-data");
                         form.Add(byteContent, "photo_front", Global.Instance.currentUser.request.Photo_Front_Name);
@@ -742,8 +741,6 @@ namespace CyroTro
                         return false;
                     }
 
-                    var text = await response.Content.ReadAsStringAsync();
-
                     if (response.IsSuccessStatusCode)
                     {
                         return true;
@@ -781,7 +778,7 @@ namespace CyroTro
 
                     var txt = "";
 
-                    var jsonReader = new JsonTextReader(new StringReader(await response.Content.ReadAsStringAsync()));
+                    using (var jsonReader = new JsonTextReader(new StringReader(await response.Content.ReadAsStringAsync())))
                     {
                         while (jsonReader.Read())
                         {
@@ -832,7 +829,7 @@ namespace CyroTro
 
                         var txt = "";
 
-                        var jsonReader = new JsonTextReader(new StringReader(await response.Content.ReadAsStringAsync()));
+                        using (var jsonReader = new JsonTextReader(new StringReader(await response.Content.ReadAsStringAsync())))
                         {
                             while (jsonReader.Read())
                             {
