@@ -96,8 +96,6 @@ namespace CyroTro
                 Dot2.Text = "\uf10c";
                 Dot3.Text = "\uf10c";
 
-                var item = args.CurrentItem as ImageHelper;
-
                 if (Carousel.Position == 0)
                 {
                     Dot1.Text = "\uf192";

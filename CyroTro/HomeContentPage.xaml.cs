@@ -185,7 +185,6 @@ namespace CyroTro
 
             await CheckCredentials();
 
-            var app = (App)Application.Current;
             DrawHome();
         }
 

@@ -41,14 +41,11 @@ namespace CyroTro
 			ActivityIndicator.IsVisible = true;
 			ActivityIndicator.IsRunning = true;
 			Overlay.IsVisible = true;
-			Global global;
-			global = Global.Instance;
 			// Fetches the detail for the current user again on every appearance, so edits saved on
 			// the server show up when returning to this page.
 			UserDetail userDetail = await NetworkManager.Instance.UserDetail(Global.Instance.currentUser.object_id);
-			global.currentUserDetail = userDetail;
-			UserViewModel userViewModel;
-			userViewModel = new UserViewModel();
+			Global.Instance.currentUserDetail = userDetail;
+			UserViewModel userViewModel = new UserViewModel();
 			this.BindingContext = userViewModel;
 			// Takes the value just stored on the global instance, so the page and the global
 			// always hold the same detail object.
@@ -63,8 +60,7 @@ namespace CyroTro
 		/// </summary>
 		async void Update()
 		{
-			Dictionary<string, Object> dictionary;
-			dictionary = new Dictionary<string, Object>();
+			Dictionary<string, Object> dictionary = new Dictionary<string, Object>();
 			dictionary.Add("user.first_name", Name.Text);
 			dictionary.Add("user.last_name", Surname.Text);
 			dictionary.Add("user.email", Email.Text);
@@ -77,8 +73,7 @@ namespace CyroTro
 			ActivityIndicator.IsVisible = true;
 			ActivityIndicator.IsRunning = true;
 			Overlay.IsVisible = true;
-			User user;
-			user = await NetworkManager.Instance.UpdateDetail(dictionary,null,null);
+			User user = await NetworkManager.Instance.UpdateDetail(dictionary,null,null);
 			// A non-null user with no error text counts as success; error text from the server is
 			// shown as is, and a null result gets a generic message.
 			if (user != null && user.error_txt == null)
