@@ -134,10 +134,10 @@ namespace CyroTro
             }
             else
             {
-                ArtistContentPage ArtistContentPage = new ArtistContentPage();
+                ArtistContentPage artistContentPage = new ArtistContentPage();
                 Artist artist = (Artist)e.Item;
-                ArtistContentPage.pk = artist.pk;
-                Navigation.PushAsync(ArtistContentPage);
+                artistContentPage.pk = artist.pk;
+                Navigation.PushAsync(artistContentPage);
             }
         }
 
@@ -219,9 +219,9 @@ namespace CyroTro
                 var location = await locator.GetPositionAsync(TimeSpan.FromMinutes(1));
 
                 position = new Position(location.Latitude, location.Longitude);
-                MyMap.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(position.Latitude, position.Longitude), Distance.FromMiles(5)));
+                MyMap.MoveToRegion(MapSpan.FromCenterAndRadius(position, Distance.FromMiles(5)));
             }
-            catch (Exception er)
+            catch (Exception)
             {
                 // Any location failure ends the method here, with the overlay hidden.
                 ActivityIndicator.IsVisible = false;
@@ -238,16 +238,16 @@ namespace CyroTro
                 // Pins and keys from an earlier opening of the map are dropped first.
                 MyMap.Pins.Clear();
                 StringLocations.Clear();
-                foreach (Artist t in artists_map)
+                foreach (Artist artist in artists_map)
                 {
-                    var pos = new Position(t.lat, t.lng);
+                    var pos = new Position(artist.lat, artist.lng);
 					// The key joins the two numbers with no separator and depends on the current
 					// culture's number format.
-					string STRposition = pos.Latitude.ToString() + pos.Longitude.ToString();
+					string stringPosition = pos.Latitude.ToString() + pos.Longitude.ToString();
 
 					// Moves the pin by a random small amount until its key is unused, so artists
 					// in the same place stay separately tappable.
-					while (mapAlreadyHasMarkerForLocation(STRposition))
+					while (mapAlreadyHasMarkerForLocation(stringPosition))
 					{
 						// clone artist overlap 
 						System.Random r = new System.Random();
@@ -255,32 +255,31 @@ namespace CyroTro
 						double newLon = pos.Longitude + COORDINATE_OFFSET * (r.NextDouble() - 0.5);
 
 						pos = new Position(newLat, newLon);
-						STRposition = pos.Latitude.ToString() + pos.Longitude.ToString();
+						stringPosition = pos.Latitude.ToString() + pos.Longitude.ToString();
 					}
 
 					var pin = new Pin()
                     {
                         Type = PinType.Place,
                         Position = pos,
-                        Label = t.complete_name,
-                        Address = t.city,
-                        BindingContext = t
+                        Label = artist.complete_name,
+                        Address = artist.city,
+                        BindingContext = artist
                     };
                     pin.Clicked += Pin_Clicked;
                     MyMap.Pins.Add(pin);
-					StringLocations.Add(STRposition);
+					StringLocations.Add(stringPosition);
                 }
             }
 
 			ActivityIndicator.IsVisible = false;
 			ActivityIndicator.IsRunning = false;
             Overlay.IsVisible = false;
-            return;
         }
 
-		private bool mapAlreadyHasMarkerForLocation(string Location)
+		private bool mapAlreadyHasMarkerForLocation(string location)
 		{
-			return StringLocations.Contains(Location);
+			return StringLocations.Contains(location);
 		}
 
         private void Pin_Clicked(object sender, EventArgs e)
@@ -291,11 +290,11 @@ namespace CyroTro
 
         private void GetArtistByPin(Pin pin) {
             // BindingContext holds the Artist set when the pin was created.
-            Artist t = (Artist)pin.BindingContext;
+            Artist artist = (Artist)pin.BindingContext;
 
-            ArtistContentPage al = new ArtistContentPage();
-            al.pk = t.pk;
-            Navigation.PushAsync(al);
+            ArtistContentPage artistContentPage = new ArtistContentPage();
+            artistContentPage.pk = artist.pk;
+            Navigation.PushAsync(artistContentPage);
         }
     }
 }
