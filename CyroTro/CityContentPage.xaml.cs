@@ -26,7 +26,7 @@ namespace CyroTro
             MainListView.ItemTapped += MainListView_ItemTapped;
             // Clearing the selection right away lets the same row be tapped again.
             MainListView.ItemSelected += (sender, e) => { var item = (ListView)sender; item.SelectedItem = null; };
-            Cerca.SearchCommand = new Command(() => { ArtistSearch(); });
+            Cerca.SearchCommand = new Command(() => { CitySearch(); });
 
             Cerca.TextChanged += (sender, e) =>
             {
@@ -53,7 +53,7 @@ namespace CyroTro
         }
 
 
-        private async void ArtistSearch()
+        private async void CitySearch()
         {
             ActivityIndicator.IsVisible = true;
             ActivityIndicator.IsRunning = true;

@@ -289,7 +289,7 @@ namespace CyroTro
 
                     // The factory reopens the file each time the image loads, so the file must
                     // stay readable at its path.
-                    var aa = ImageSource.FromStream(() =>
+                    var image = ImageSource.FromStream(() =>
                     {
                         return file.GetStream();
                     });
@@ -299,16 +299,16 @@ namespace CyroTro
                     switch (number)
                     {
                         case 0:
-                            Upload1Source.Source = aa;
+                            Upload1Source.Source = image;
                             viewModel.Photo_Front_Name = imagepath;
 
                             break;
                         case 1:
-                            Upload2Source.Source = aa;
+                            Upload2Source.Source = image;
                             viewModel.Photo_Back_Name = imagepath;
                             break;
                         case 2:
-                            Upload3Source.Source = aa;
+                            Upload3Source.Source = image;
                             viewModel.Photo_Signature_Name = imagepath;
                             break;
                     }

@@ -168,20 +168,20 @@ namespace CyroTro
 
             if (Global.Instance.currentUser.request.Photo_Front != null)
             {
-                ImageHelper imgF = new ImageHelper((StreamImageSource)Global.Instance.currentUser.request.Photo_Front);
-                Gallery.Add(imgF);
+                ImageHelper front = new ImageHelper((StreamImageSource)Global.Instance.currentUser.request.Photo_Front);
+                Gallery.Add(front);
             }
 
             if (Global.Instance.currentUser.request.Photo_Back != null)
             {
-                ImageHelper imgF = new ImageHelper((StreamImageSource)Global.Instance.currentUser.request.Photo_Back);
-                Gallery.Add(imgF);
+                ImageHelper back = new ImageHelper((StreamImageSource)Global.Instance.currentUser.request.Photo_Back);
+                Gallery.Add(back);
             }
 
             if (Global.Instance.currentUser.request.Photo_Signature != null)
             {
-                ImageHelper imgF = new ImageHelper((StreamImageSource)Global.Instance.currentUser.request.Photo_Signature);
-                Gallery.Add(imgF);
+                ImageHelper signature = new ImageHelper((StreamImageSource)Global.Instance.currentUser.request.Photo_Signature);
+                Gallery.Add(signature);
             }
 
             // There are only three dots, one per possible photo. With 0 photos all stay hidden;

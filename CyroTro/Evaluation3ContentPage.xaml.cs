@@ -64,10 +64,10 @@ namespace CyroTro
                     // is needed for the nearby-artist search.
                     if (statusPosition == PermissionStatus.Granted)
                     {
-                        SearchContentPage singerSearchPage = new SearchContentPage();
+                        SearchContentPage artistSearchPage = new SearchContentPage();
                         // Tells the search page it was opened from the evaluation flow.
-                        singerSearchPage.evaluation = true;
-                        await this.Navigation.PushAsync(singerSearchPage);
+                        artistSearchPage.evaluation = true;
+                        await this.Navigation.PushAsync(artistSearchPage);
                     }
                     else if (statusPosition != PermissionStatus.Unknown)
                     {

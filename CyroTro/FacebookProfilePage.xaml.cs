@@ -55,8 +55,8 @@ namespace CyroTro
         {
             if (url.Contains("access_token") && url.Contains("&expires_in="))
             {
-                var AccessToken = url.Replace("https://www.facebook.com/connect/login_success.html#access_token=", "");
-                return AccessToken.Remove(AccessToken.IndexOf("&expires_in="));
+                var accessToken = url.Replace("https://www.facebook.com/connect/login_success.html#access_token=", "");
+                return accessToken.Remove(accessToken.IndexOf("&expires_in="));
             }
             return string.Empty;
         }
