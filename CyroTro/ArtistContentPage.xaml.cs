@@ -121,11 +121,11 @@ namespace CyroTro
             // The address and city are joined with a comma. The platform prefix turns them into a
             // maps directions link on iOS and Android.
             var addressMap = artist.address + "," + artist.city;
-            if (Xamarin.Forms.Device.RuntimePlatform == "iOS")
+            if (Xamarin.Forms.Device.RuntimePlatform == Device.iOS)
             {
                 addressMap = "http://maps.apple.com/?daddr=" + addressMap;
             }
-            else if (Xamarin.Forms.Device.RuntimePlatform == "Android")
+            else if (Xamarin.Forms.Device.RuntimePlatform == Device.Android)
             {
                 addressMap = "http://maps.google.com/?daddr=" + addressMap;
             }

@@ -36,10 +36,7 @@ namespace CyroTro
         public int offset { get; set; }
         public string value { get; set; }
     }
-}
 
-namespace CyroTro
-{
     /// <summary>
     /// One place suggestion of the autocomplete search.
     /// </summary>
