@@ -54,16 +54,16 @@ namespace CyroTro
             if(Global.Instance.currentUser != null)
             {
                 // Home is the root of the main navigation stack, whatever page is pushed above it.
-                var currentPage = (HomeContentPage)Xamarin.Forms.Application.Current.MainPage.Navigation.NavigationStack.FirstOrDefault();
+                var homePage = (HomeContentPage)Xamarin.Forms.Application.Current.MainPage.Navigation.NavigationStack.FirstOrDefault();
               
                 // The modal is popped first so that PopToRootAsync works on the page underneath
                 // it.
-                if (currentPage.Navigation.ModalStack.Count > 0)
+                if (homePage.Navigation.ModalStack.Count > 0)
                 {
-                    await currentPage.Navigation.PopModalAsync(false);
+                    await homePage.Navigation.PopModalAsync(false);
                 }
-                currentPage.Navigation.PopToRootAsync(false);
-                currentPage.CheckNotification();
+                homePage.Navigation.PopToRootAsync(false);
+                homePage.CheckNotification();
             }else
             {
                 fromNotification = true;

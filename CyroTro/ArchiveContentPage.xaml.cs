@@ -140,12 +140,12 @@ namespace CyroTro
             ActivityIndicator.IsRunning = true;
             Overlay.IsVisible = true;
             // Null asks for the first page; only scrolling passes the stored cursor.
-            string alreadyEvaluatedNext = null;
+            string nextUrl = null;
             if (scrolling)
             {
-                alreadyEvaluatedNext = next;
+                nextUrl = next;
             }
-            EvaluationList res = await NetworkManager.Instance.EvaluationQueued(alreadyEvaluatedNext);
+            EvaluationList res = await NetworkManager.Instance.EvaluationQueued(nextUrl);
             if (res != null)
             {
                 next = res.next;
@@ -176,7 +176,7 @@ namespace CyroTro
             ActivityIndicator.IsVisible = true;
             ActivityIndicator.IsRunning = true;
             Overlay.IsVisible = true;
-            string alreadyEvaluatedNext = null;
+            string nextUrl = null;
 
             // A fresh load forgets the cursor of the previous tab.
             if (!scrolling)
@@ -185,9 +185,9 @@ namespace CyroTro
             }
             if (scrolling)
             {
-                alreadyEvaluatedNext = next;
+                nextUrl = next;
             }
-            EvaluationList res = await NetworkManager.Instance.EvaluationValidated(alreadyEvaluatedNext);
+            EvaluationList res = await NetworkManager.Instance.EvaluationValidated(nextUrl);
             if (res != null)
             {
                 next = res.next;
