@@ -71,26 +71,26 @@ namespace CyroTro
             {
                 // A missing base or height shows as 0, so the result always has at least two
                 // parts.
-                var baseDouble = 0;
-                var heightDouble = 0;
-                var depthDouble = 0;
+                var baseCm = 0;
+                var heightCm = 0;
+                var depthCm = 0;
                 if (base_artwork != null) { 
-                    baseDouble = (int)double.Parse(base_artwork, CultureInfo.InvariantCulture);
+                    baseCm = (int)double.Parse(base_artwork, CultureInfo.InvariantCulture);
                 }
                 if (height_artwork != null)
                 {
-                    heightDouble = (int)double.Parse(height_artwork, CultureInfo.InvariantCulture);
+                    heightCm = (int)double.Parse(height_artwork, CultureInfo.InvariantCulture);
                 }
                 if (depth_artwork != null)
                 {
-                    depthDouble = (int)double.Parse(depth_artwork, CultureInfo.InvariantCulture);
+                    depthCm = (int)double.Parse(depth_artwork, CultureInfo.InvariantCulture);
                 }
 
-                var misure = $"{baseDouble}x{heightDouble}";
+                var misure = $"{baseCm}x{heightCm}";
                 // Depth is appended only when present, which keeps flat works to two dimensions.
                 if(depth_artwork != null)
                 {
-                    misure+= $"x{depthDouble}";
+                    misure+= $"x{depthCm}";
                 }
 
                 misure += "cm";

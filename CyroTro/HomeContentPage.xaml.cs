@@ -111,12 +111,12 @@ namespace CyroTro
             ActivityIndicator.IsRunning = true;
             Overlay.IsVisible = true;
 
-            var u = await NetworkManager.Instance.Login(usr, pwd);
+            var user = await NetworkManager.Instance.Login(usr, pwd);
 
-            if (u != null)
+            if (user != null)
             {
-                Global.Instance.currentUser = u;
-                Global.Instance.currentUserDetail = await NetworkManager.Instance.UserDetail(u.object_id);
+                Global.Instance.currentUser = user;
+                Global.Instance.currentUserDetail = await NetworkManager.Instance.UserDetail(user.object_id);
 
                 // Calls OnAppearing again so DrawHome repaints with the new user; CheckCredentials
                 // then sees a current user and does not loop.
